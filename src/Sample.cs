@@ -18,7 +18,7 @@ public class Sample : MonoBehaviour {
     public void ButtonClick() {
         //log the event
         WCSdk.Instance.ShowSequence(0);
-        text.text = " Button Clicked " + count++;
+        text.text = " Button Clicked " + ++count;
     }
 
     public void btnReward()

@@ -708,7 +708,7 @@ public class TPSA_PlayerController : MonoBehaviour {
 			if(Physics.Raycast( prevPos, direction, out hit, distance) ) {
 				
 				PredictionLine.SetPosition(i, hit.point);
-				PredictionLine.SetVertexCount(i);
+				PredictionLine.SetVertexCount(i + 1);
 				break;
 			}
 			prevPos = pointPos;
@@ -1147,6 +1147,8 @@ public class TPSA_PlayerController : MonoBehaviour {
 	void Die(){
 		if ( !IsDead ){
 			IsDead = true;
+			// Update no longer runs once the character is disabled below, so the camera is released here.
+			PCamera.CanControll = false;
 
 		GameObject rag = (GameObject)Instantiate(RagDoll, PTransform.position, PTransform.rotation);
 

@@ -1,0 +1,4 @@
+public class TPSA_FireType {
+
+	public enum Type { Raycast, Physics, Trajectory }
+}
