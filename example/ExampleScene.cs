@@ -32,7 +32,7 @@ public static class ExampleScene {
 		Pickup( "KnifePickup", TPSA_Object.Type.Weapon, TPSA_PickPosition.Position.Down ).WeaponId = 4;
 		TPSA_PickObject ammo = Pickup( "RifleAmmoPickup", TPSA_Object.Type.BulletBox, TPSA_PickPosition.Position.Middle );
 		ammo.BulletType = TPSA_BulletType.Type.Rifle;
-		ammo.Quantity = 2;
+		ammo.Quantity = 3;
 
 		GameObject sounds = Make( "Sounds", null, Vector3.zero );
 		TPSA_Sounds soundList = sounds.AddComponent<TPSA_Sounds>();
@@ -54,8 +54,8 @@ public static class ExampleScene {
 			new StandInHost.State( "Heal", "Heal", 2 ),
 			new StandInHost.State( "JumpOver", "Jump" ), new StandInHost.State( "StepUp", "Jump" ), new StandInHost.State( "JumpWall", "Jump" ),
 			new StandInHost.State( "PickDown", "PickObject" ), new StandInHost.State( "PickMiddle", "PickObject" ), new StandInHost.State( "PickUp", "PickObject" ),
-			new StandInHost.State( "Roll", "Roll" ), new StandInHost.State( "StartCover", "StartCover" ), new StandInHost.State( "InCover", "Cover" ),
-			new StandInHost.State( "GetHit", "Hit" ), new StandInHost.State( "Fall", "Fall" ), new StandInHost.State( "Land", "Land" ),
+			new StandInHost.State( "Roll", "Roll" ), new StandInHost.State( "StartCover", "StartCover", 0, 0.25f ), new StandInHost.State( "InCover", "Cover" ),
+			new StandInHost.State( "GetHit", "Hit" ), new StandInHost.State( "Fall", "Fall", 0, 0.5f ), new StandInHost.State( "Land", "Land", 0, 0.5f ),
 			new StandInHost.State( "Attack", "Attack" ) );
 		Transform[] bones = Skeleton( player.transform );
 		Transform lookAt = Make( "LookAt", player.transform, new Vector3( 0, 2.2f, 0 ) ).transform;
