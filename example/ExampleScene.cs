@@ -39,7 +39,7 @@ public static class ExampleScene {
 		soundList.FxAudios = new[] { Clip( "Ricochet" ) };
 		soundList.HitTags = new[] { "Metal", "Concrete" };
 		soundList.HitAudios = new[] { Clip( "MetalHit" ), Clip( "ConcreteHit" ) };
-		TPSA_HitParticle particles = sounds.AddComponent<TPSA_HitParticle>();
+		TPSA_HitParticle particles = Make( "HitParticles", null, Vector3.zero ).AddComponent<TPSA_HitParticle>();
 		particles.Tags = soundList.HitTags;
 		particles.Particles = new[] { Prefab( Make( "Sparks", null, Vector3.zero ) ), Prefab( Make( "Dust", null, Vector3.zero ) ) };
 
