@@ -28,9 +28,11 @@ namespace UnityEngine {
 		}
 		public Rigidbody attachedRigidbody {
 			get {
-				for ( Transform t = transform; t != null; t = t.parent )
-					if ( t.GetComponent<Rigidbody>() != null )
-						return t.GetComponent<Rigidbody>();
+				for ( Transform t = transform; t != null; t = t.parent ) {
+					Rigidbody body = t.GetComponent<Rigidbody>();
+					if ( body != null )
+						return body;
+				}
 				return null;
 			}
 		}
@@ -78,9 +80,6 @@ namespace UnityEngine {
 	public static class Physics {
 		static HashSet<Tuple<Collider, Collider>> contacts = new HashSet<Tuple<Collider, Collider>>(), overlaps = new HashSet<Tuple<Collider, Collider>>();
 
-		internal static Collider[] Colliders () {
-			return StandInHost.objects.Where( o => o.activeInHierarchy ).SelectMany( o => o.components.OfType<Collider>() ).ToArray();
-		}
 		static bool Overlap ( Bounds a, Bounds b ) {
 			for ( int i = 0; i < 3; i++ )
 				if ( a.min[i] >= b.max[i] || b.min[i] >= a.max[i] )
@@ -94,7 +93,7 @@ namespace UnityEngine {
 		public static bool Raycast ( Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask = -1 ) {
 			hitInfo = new RaycastHit();
 			direction = direction.normalized;
-			foreach ( Collider c in Colliders() ) {
+			foreach ( Collider c in StandInHost.Active<Collider>() ) {
 				if ( c.isTrigger || !InLayers( c, layerMask ) )
 					continue;
 				Bounds b = c.bounds;
@@ -131,7 +130,7 @@ namespace UnityEngine {
 				capsule.min[i] = Math.Min( start[i], end[i] ) - radius;
 				capsule.max[i] = Math.Max( start[i], end[i] ) + radius;
 			}
-			return Colliders().Any( c => InLayers( c, layerMask ) && Overlap( capsule, c.bounds ) );
+			return StandInHost.Active<Collider>().Any( c => InLayers( c, layerMask ) && Overlap( capsule, c.bounds ) );
 		}
 
 		// One physics step: gravity, then each body moves axis by axis as far as it can without
@@ -139,7 +138,7 @@ namespace UnityEngine {
 		// Contacts that begin send OnCollisionEnter; trigger overlaps send OnTriggerEnter, OnTriggerStay
 		// and OnTriggerExit. Each goes to both objects.
 		internal static void Step () {
-			Collider[] all = Colliders();
+			Collider[] all = StandInHost.Active<Collider>();
 			HashSet<Tuple<Collider, Collider>> newContacts = new HashSet<Tuple<Collider, Collider>>();
 			foreach ( Rigidbody body in all.Select( c => c.attachedRigidbody ).Where( r => r != null && !r.isKinematic ).Distinct().ToArray() ) {
 				if ( body.useGravity )
@@ -174,7 +173,7 @@ namespace UnityEngine {
 				Send( pair, "OnCollisionEnter", b => new Collision { collider = b } );
 			contacts = newContacts;
 
-			all = Colliders();
+			all = StandInHost.Active<Collider>();
 			HashSet<Tuple<Collider, Collider>> newOverlaps = new HashSet<Tuple<Collider, Collider>>(
 				from t in all where t.isTrigger from c in all
 				where c.gameObject != t.gameObject && Overlap( t.bounds, c.bounds ) select Tuple.Create( t, c ) );

@@ -102,7 +102,7 @@ namespace UnityEngine {
 				if ( Object.Alive( routine.Item1 ) && routine.Item1.gameObject.activeInHierarchy )
 					Continue( routine.Item1, routine.Item2 );
 			}
-			foreach ( Animator animator in objects.Where( o => o.activeInHierarchy ).SelectMany( o => o.components.OfType<Animator>() ).ToArray() )
+			foreach ( Animator animator in Active<Animator>() )
 				if ( animator.enabled )
 					animator.Step();
 			Send( "LateUpdate" );
@@ -121,8 +121,12 @@ namespace UnityEngine {
 			}
 		}
 
+		// The components of that type on the scene's active objects.
+		internal static T[] Active<T> () {
+			return objects.Where( o => o.activeInHierarchy ).SelectMany( o => o.components.OfType<T>() ).ToArray();
+		}
 		static MonoBehaviour[] Behaviours () {
-			return objects.Where( o => o.activeInHierarchy ).SelectMany( o => o.components.OfType<MonoBehaviour>() ).Where( b => b.enabled ).ToArray();
+			return Active<MonoBehaviour>().Where( b => b.enabled ).ToArray();
 		}
 		static void Send ( string message ) {
 			foreach ( MonoBehaviour b in Behaviours() )
@@ -131,7 +135,7 @@ namespace UnityEngine {
 		}
 
 		internal static void AwakeAll () {
-			foreach ( MonoBehaviour b in objects.Where( o => o.activeInHierarchy ).SelectMany( o => o.components.OfType<MonoBehaviour>() ).Where( b => !b.awoken ).ToArray() ) {
+			foreach ( MonoBehaviour b in Active<MonoBehaviour>().Where( b => !b.awoken ) ) {
 				b.awoken = true;
 				Call( b, "Awake" );
 			}
