@@ -124,6 +124,8 @@ public static class ExampleScene {
 		Buttons["Aim"] = Player.btnFire2PressState;
 		Buttons["Button"] = Menu.ButtonClick;
 		Buttons["Reward"] = Menu.btnReward;
+		// The ad zone set up in the ad service's dashboard
+		UnityEngine.Advertisements.AdServiceStandIn.Zones = new[] { "rewardedVideoZone" };
 	}
 
 	static GameObject Make ( string name, Transform parent, Vector3 localPosition ) {

@@ -23,7 +23,7 @@ public class Sample : MonoBehaviour {
 
     public void btnReward()
     {
-        ShowAd("rewardedVideoZone ");
+        ShowAd("rewardedVideoZone");
     }
 
     public void Start()
@@ -44,7 +44,7 @@ public class Sample : MonoBehaviour {
         txtRewarded.text = money.ToString();
     }
 
-    public void ShowAd(string zone = "rewardedVideoZone ")
+    public void ShowAd(string zone = "rewardedVideoZone")
     {
         
         ShowOptions options = new ShowOptions();
