@@ -271,9 +271,11 @@ public class TPSA_WeaponController : MonoBehaviour
         }
         else
         {
-            // With no weapon selected, cycling forward tries slot 0 only; if slot 0 is not owned,
-            // nothing is selected.
-            SelectWeaponByIndex(0);
+            // With no weapon selected, cycling forward selects the first owned slot.
+            for (int i = 0; i < Weapons.Length && !HasWeaponSelected(); i++)
+            {
+                SelectWeaponByIndex(i);
+            }
         }
     }
 
@@ -313,8 +315,11 @@ public class TPSA_WeaponController : MonoBehaviour
         }
         else
         {
-            // With no weapon selected, cycling backward tries the last slot only.
-            SelectWeaponByIndex(Weapons.Length - 1);
+            // With no weapon selected, cycling backward selects the last owned slot.
+            for (int i = Weapons.Length - 1; i >= 0 && !HasWeaponSelected(); i--)
+            {
+                SelectWeaponByIndex(i);
+            }
         }
     }
 

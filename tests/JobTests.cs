@@ -155,14 +155,16 @@ public class JobTests {
 		Settle();
 		Run( "2", "", "1", "" );
 		Assert.Equal( 0, player.WeaponId );
-		// From empty hands, 1 tries the last slot only: the knife is not owned yet.
+		// From empty hands, 1 takes the last owned slot: the knife is not owned yet.
 		Run( "1", "" );
-		Assert.Equal( 0, player.WeaponId );
-		Run( "2", "", "2", "", "2", "" );
 		Assert.Equal( 3, player.WeaponId );
 		Run( "2", "" );
 		Assert.Equal( 0, player.WeaponId );
 		Assert.Null( player.PWController.CurrentSelectedWeapon );
+		// From empty hands, 2 takes the first owned slot.
+		weapons[0].HasWeapon = false;
+		Run( "2", "" );
+		Assert.Equal( 2, player.WeaponId );
 	}
 
 	[Fact]
