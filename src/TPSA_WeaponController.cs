@@ -176,7 +176,7 @@ public class TPSA_WeaponController : MonoBehaviour
                         }
                     }
 
-                    GUI.color = new Color(GUI.color.r, GUI.color.b, GUI.color.g, 0.5f);
+                    GUI.color = new Color(GUI.color.r, GUI.color.g, GUI.color.b, 0.5f);
                     // Centred on screen: with crosshairCurretSize 100 on a 1920x1080 screen the
                     // rect starts at (910, 490) and is 100 wide.
                     GUI.DrawTexture(new Rect(Screen.width / 2 - crosshairCurretSize * 0.5f, Screen.height / 2 - crosshairCurretSize * 0.5f, crosshairCurretSize, crosshairCurretSize), ctxTexture, ScaleMode.ScaleToFit, true, 0f);
@@ -548,6 +548,8 @@ public class TPSA_WeaponController : MonoBehaviour
 
     public void WhileShooting()
     {
+        // A weapon without a muzzle flash point sounds from the character.
+        Transform muzzle = CurrentSelectedWeapon.MuzzleFlashPosition != null ? CurrentSelectedWeapon.MuzzleFlashPosition : transform;
         // One round is used per trigger call, whatever BulletPerShot is; pellets per shot only
         // multiply the rays.
         if (CurrentSelectedWeapon.BulletsLeft > 0)
@@ -557,7 +559,7 @@ public class TPSA_WeaponController : MonoBehaviour
 
             if (CurrentSelectedWeapon.ShootSound != null)
             {
-                TPSA_Utils.PlaySoundAtPosition(CurrentSelectedWeapon.ShootSound, CurrentSelectedWeapon.MuzzleFlashPosition.transform.position, 0.5f, CurrentSelectedWeapon.MuzzleFlashPosition, 1f);
+                TPSA_Utils.PlaySoundAtPosition(CurrentSelectedWeapon.ShootSound, muzzle.position, 0.5f, muzzle, 1f);
             }
 
             CurrentSelectedWeapon.BulletsLeft--;
@@ -587,7 +589,7 @@ public class TPSA_WeaponController : MonoBehaviour
                 lastTimePlayedFX = Time.time + 1f;
                 if (CurrentSelectedWeapon.NoBulletsSound != null)
                 {
-                    TPSA_Utils.PlaySoundAtPosition(CurrentSelectedWeapon.NoBulletsSound, CurrentSelectedWeapon.MuzzleFlashPosition.transform.position, 0.5f, CurrentSelectedWeapon.MuzzleFlashPosition, 1f);
+                    TPSA_Utils.PlaySoundAtPosition(CurrentSelectedWeapon.NoBulletsSound, muzzle.position, 0.5f, muzzle, 1f);
                 }
             }
         }
@@ -740,9 +742,9 @@ public class TPSA_WeaponController : MonoBehaviour
             Ray ray = PController.PCamera.CameraObject.ViewportPointToRay(new Vector3(0.5f + UnityEngine.Random.Range(-CurrentSelectedWeapon.Accuracy, CurrentSelectedWeapon.Accuracy), 0.5f + UnityEngine.Random.Range(-CurrentSelectedWeapon.Accuracy, CurrentSelectedWeapon.Accuracy), 0));
             if (Physics.Raycast(ray, out hit, CurrentSelectedWeapon.ShootRange))
             {
-                // Holds the direction from the hit back toward the muzzle, so negating it pushes
-                // the body away from the shooter.
-                position = -(hit.point - CurrentSelectedWeapon.MuzzleFlashPosition.position).normalized;
+                // Holds the direction from the hit back toward the muzzle (the character without a
+                // muzzle flash point), so negating it pushes the body away from the shooter.
+                position = -(hit.point - (CurrentSelectedWeapon.MuzzleFlashPosition != null ? CurrentSelectedWeapon.MuzzleFlashPosition : transform).position).normalized;
                 if ((bool)hit.rigidbody)
                 {
                     hit.rigidbody.AddForceAtPosition(-CurrentSelectedWeapon.Power * position, hit.point);
