@@ -518,6 +518,12 @@ public class TPSA_WeaponController : MonoBehaviour
 
     }
 
+    // A weapon without a muzzle flash point sounds and pushes from the character.
+    Transform MuzzleOrCharacter()
+    {
+        return CurrentSelectedWeapon.MuzzleFlashPosition != null ? CurrentSelectedWeapon.MuzzleFlashPosition : transform;
+    }
+
     void createCapsule()
     {
         if (CurrentSelectedWeapon.Capsule == null) { return; }
@@ -548,8 +554,7 @@ public class TPSA_WeaponController : MonoBehaviour
 
     public void WhileShooting()
     {
-        // A weapon without a muzzle flash point sounds from the character.
-        Transform muzzle = CurrentSelectedWeapon.MuzzleFlashPosition != null ? CurrentSelectedWeapon.MuzzleFlashPosition : transform;
+        Transform muzzle = MuzzleOrCharacter();
         // One round is used per trigger call, whatever BulletPerShot is; pellets per shot only
         // multiply the rays.
         if (CurrentSelectedWeapon.BulletsLeft > 0)
@@ -742,9 +747,9 @@ public class TPSA_WeaponController : MonoBehaviour
             Ray ray = PController.PCamera.CameraObject.ViewportPointToRay(new Vector3(0.5f + UnityEngine.Random.Range(-CurrentSelectedWeapon.Accuracy, CurrentSelectedWeapon.Accuracy), 0.5f + UnityEngine.Random.Range(-CurrentSelectedWeapon.Accuracy, CurrentSelectedWeapon.Accuracy), 0));
             if (Physics.Raycast(ray, out hit, CurrentSelectedWeapon.ShootRange))
             {
-                // Holds the direction from the hit back toward the muzzle (the character without a
-                // muzzle flash point), so negating it pushes the body away from the shooter.
-                position = -(hit.point - (CurrentSelectedWeapon.MuzzleFlashPosition != null ? CurrentSelectedWeapon.MuzzleFlashPosition : transform).position).normalized;
+                // Holds the direction from the hit back toward the muzzle, so negating it pushes
+                // the body away from the shooter.
+                position = -(hit.point - MuzzleOrCharacter().position).normalized;
                 if ((bool)hit.rigidbody)
                 {
                     hit.rigidbody.AddForceAtPosition(-CurrentSelectedWeapon.Power * position, hit.point);
