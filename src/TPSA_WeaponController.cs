@@ -506,7 +506,7 @@ public class TPSA_WeaponController : MonoBehaviour
 
         // Spins the flash point by a random whole degree around its forward axis so repeated
         // flashes do not look the same.
-        CurrentSelectedWeapon.MuzzleFlashPosition.transform.localRotation = CurrentSelectedWeapon.MuzzleFlashPosition.transform.localRotation * Quaternion.Euler(0f, 0f, (float)UnityEngine.Random.Range(0, 360));
+        CurrentSelectedWeapon.MuzzleFlashPosition.transform.localRotation = CurrentSelectedWeapon.MuzzleFlashPosition.transform.localRotation * Quaternion.Euler(0f, 0f, UnityEngine.Random.Range(0, 360));
         Quaternion rotation = CurrentSelectedWeapon.MuzzleFlashPosition.transform.rotation;
         Vector3 position = CurrentSelectedWeapon.MuzzleFlashPosition.transform.position;
 
@@ -750,7 +750,7 @@ public class TPSA_WeaponController : MonoBehaviour
                 // Holds the direction from the hit back toward the muzzle, so negating it pushes
                 // the body away from the shooter.
                 position = -(hit.point - MuzzleOrCharacter().position).normalized;
-                if ((bool)hit.rigidbody)
+                if (hit.rigidbody)
                 {
                     hit.rigidbody.AddForceAtPosition(-CurrentSelectedWeapon.Power * position, hit.point);
                 }
