@@ -48,7 +48,7 @@ public class Sample : MonoBehaviour {
     {
         
         ShowOptions options = new ShowOptions();
-        options.resultCallback = AdCallbackhanler;
+        options.resultCallback = AdCallbackHandler;
 
 
 
@@ -59,7 +59,7 @@ public class Sample : MonoBehaviour {
         }
     }
 
-    private void AdCallbackhanler(ShowResult result)
+    private void AdCallbackHandler(ShowResult result)
     {
         switch (result)
         {

@@ -1105,14 +1105,14 @@ public class TPSA_PlayerController : MonoBehaviour {
 			vec = vec.normalized;
 			
 			float z = vec.z;
-			int hitSite = 1;
+			int hitSide = 1;
 			if ( z > 0 )
-				hitSite = 1;
+				hitSide = 1;
 			else if ( z < 0 )
-				hitSite = -1;
+				hitSide = -1;
 			
 			if ( !PAnimator.GetBool("GetHit") && currentStateInfoTag(0) != HitHashTag){
-				PAnimator.SetInteger("HitSide", hitSite);
+				PAnimator.SetInteger("HitSide", hitSide);
 				PAnimator.SetBool("GetHit", true);
 			}
 
@@ -1152,16 +1152,16 @@ public class TPSA_PlayerController : MonoBehaviour {
 
 		GameObject rag = (GameObject)Instantiate(RagDoll, PTransform.position, PTransform.rotation);
 
-		Transform[] t1s = rag.GetComponentsInChildren<Transform>();  
-		Transform[] t2s = PTransform.GetComponentsInChildren<Transform>();  
+		Transform[] ragdollBones = rag.GetComponentsInChildren<Transform>();  
+		Transform[] characterBones = PTransform.GetComponentsInChildren<Transform>();  
 
 		// Each ragdoll bone is copied to the live bone with the same name, so the ragdoll starts
 		// in the current pose. This depends on matching names, and the first match is used.
-		for (int i = 0; i < t1s.Length; i++) {
-			for (int j = 0; j < t2s.Length; j++) {
-				if (t2s[j].name.CompareTo(t1s[i].name) == 0) {
-					t1s[i].position = t2s[j].position;
-					t1s[i].rotation = t2s[j].rotation;
+		for (int i = 0; i < ragdollBones.Length; i++) {
+			for (int j = 0; j < characterBones.Length; j++) {
+				if (characterBones[j].name.CompareTo(ragdollBones[i].name) == 0) {
+					ragdollBones[i].position = characterBones[j].position;
+					ragdollBones[i].rotation = characterBones[j].rotation;
 					break; // we found an object from t1 in t2, so continue with next t1
 				}
 			}

@@ -135,15 +135,15 @@ public class TPSA_WeaponController : MonoBehaviour
         // point's forward until it is deactivated or replaced.
         if (physicsObjects != null && physicsObjects.activeSelf)
         {
-            TPSA_PhysicsFireObject tpsd = physicsObjects.GetComponent<TPSA_PhysicsFireObject>();
+            TPSA_PhysicsFireObject fireObject = physicsObjects.GetComponent<TPSA_PhysicsFireObject>();
 
-            if (tpsd == null || CurrentSelectedWeapon == null) return;
+            if (fireObject == null || CurrentSelectedWeapon == null) return;
 
             if (CurrentSelectedWeapon.PhysicsFireObjectPosition != null)
             {
                 // The added random amount, from 1 to 49, varies the push from one step to the
                 // next.
-                tpsd.SelfRigidBody.AddForce(CurrentSelectedWeapon.PhysicsFireObjectPosition.forward * (CurrentSelectedWeapon.Power + UnityEngine.Random.Range(1, 50)));
+                fireObject.SelfRigidBody.AddForce(CurrentSelectedWeapon.PhysicsFireObjectPosition.forward * (CurrentSelectedWeapon.Power + UnityEngine.Random.Range(1, 50)));
             }
 
         }
@@ -286,14 +286,14 @@ public class TPSA_WeaponController : MonoBehaviour
         if (HasWeaponSelected())
         {
             int currWp = GetCurrentWeaponIndex();
-            int nextWpMinis = currWp - 1;
+            int prevWp = currWp - 1;
 
             DeactivateSelectedWeapon();
             // Going below slot 0 also gives empty hands, like running past the end going forward.
-            if (nextWpMinis >= 0)
+            if (prevWp >= 0)
             {
                 bool isAvaliable = false;
-                for (int i = nextWpMinis; i >= 0; i--)
+                for (int i = prevWp; i >= 0; i--)
                 {
                     if (Weapons[i].HasWeapon)
                     {
@@ -740,7 +740,7 @@ public class TPSA_WeaponController : MonoBehaviour
 
         for (int i = 0; i < CurrentSelectedWeapon.BulletPerShot; ++i)
         {
-            Vector3 position;
+            Vector3 direction;
             RaycastHit hit;
             // Spread offsets the screen-centre ray by up to Accuracy in viewport units on each
             // axis, e.g. 0.02 aims anywhere from 0.48 to 0.52.
@@ -749,10 +749,10 @@ public class TPSA_WeaponController : MonoBehaviour
             {
                 // Holds the direction from the hit back toward the muzzle, so negating it pushes
                 // the body away from the shooter.
-                position = -(hit.point - MuzzleOrCharacter().position).normalized;
+                direction = -(hit.point - MuzzleOrCharacter().position).normalized;
                 if (hit.rigidbody)
                 {
-                    hit.rigidbody.AddForceAtPosition(-CurrentSelectedWeapon.Power * position, hit.point);
+                    hit.rigidbody.AddForceAtPosition(-CurrentSelectedWeapon.Power * direction, hit.point);
                 }
                 // Effects, sounds and damage apply only to tagged colliders; untagged ones only
                 // get the physics push.
@@ -829,14 +829,14 @@ public class TPSA_WeaponController : MonoBehaviour
             Physics.Raycast(ray, out hit, CurrentSelectedWeapon.ShootRange);
 
             GameObject phy = (GameObject)Instantiate(CurrentSelectedWeapon.PhysicsFireObject, CurrentSelectedWeapon.PhysicsFireObjectPosition.position, CurrentSelectedWeapon.PhysicsFireObjectPosition.rotation);
-            TPSA_PhysicsFireObject tpsd = phy.GetComponent<TPSA_PhysicsFireObject>();
-            tpsd.DamageInformation = dmg;
-            Rigidbody rgb = phy.GetComponent<Rigidbody>();
+            TPSA_PhysicsFireObject fireObject = phy.GetComponent<TPSA_PhysicsFireObject>();
+            fireObject.DamageInformation = dmg;
+            Rigidbody body = phy.GetComponent<Rigidbody>();
 
             // The projectile prefab may be kinematic with a trigger collider; both are switched
             // here so it collides physically once fired.
-            rgb.isKinematic = false;
-            rgb.GetComponent<Collider>().isTrigger = false;
+            body.isKinematic = false;
+            body.GetComponent<Collider>().isTrigger = false;
 
             // Replaces the tracked projectile, so FixedUpdate stops pushing the earlier one.
             physicsObjects = phy;
@@ -856,16 +856,16 @@ public class TPSA_WeaponController : MonoBehaviour
 
         // Unlike PhysicsFire, this does not check that the projectile and its spawn point are set.
         GameObject phy = (GameObject)Instantiate(CurrentSelectedWeapon.PhysicsFireObject, CurrentSelectedWeapon.PhysicsFireObjectPosition.position, CurrentSelectedWeapon.PhysicsFireObjectPosition.rotation);
-        TPSA_PhysicsFireObject tpsd = phy.GetComponent<TPSA_PhysicsFireObject>();
-        tpsd.DamageInformation = dmg;
-        Rigidbody rgb = phy.GetComponent<Rigidbody>();
+        TPSA_PhysicsFireObject fireObject = phy.GetComponent<TPSA_PhysicsFireObject>();
+        fireObject.DamageInformation = dmg;
+        Rigidbody body = phy.GetComponent<Rigidbody>();
 
-        rgb.isKinematic = false;
-        rgb.GetComponent<Collider>().isTrigger = false;
-        rgb.GetComponent<Rigidbody>().velocity = Vector3.zero;
+        body.isKinematic = false;
+        body.GetComponent<Collider>().isTrigger = false;
+        body.GetComponent<Rigidbody>().velocity = Vector3.zero;
         // Velocity is cleared first so the launch velocity from the player controller is applied
         // exactly.
-        rgb.GetComponent<Rigidbody>().AddForce(PController.GetStartingVelocity(), ForceMode.VelocityChange);
+        body.GetComponent<Rigidbody>().AddForce(PController.GetStartingVelocity(), ForceMode.VelocityChange);
     }
 
 
