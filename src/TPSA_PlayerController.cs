@@ -717,8 +717,7 @@ public class TPSA_PlayerController : MonoBehaviour {
 	}
 
 	Vector3 GetTargetPosition(){
-		Vector3 target = new Vector3( PCamera.AimTarget.position.x + 1.8f, PCamera.AimTarget.position.y +1.8f, PCamera.AimTarget.position.z +1.8f ); 
-		return target;
+		return new Vector3( PCamera.AimTarget.position.x + 1.8f, PCamera.AimTarget.position.y +1.8f, PCamera.AimTarget.position.z +1.8f );
 	}
 	/// <summary>
 	/// Position after timestep physics steps of discrete integration. The (n*n + n)/2 term sums the
@@ -744,10 +743,8 @@ public class TPSA_PlayerController : MonoBehaviour {
 		float stepCount = Mathf.Ceil( 1.0f / physicsTimestep );
 		float timestep = lob * stepCount;
 		Vector3 stepGravity = physicsTimestep * physicsTimestep * gravity;
-		Vector3 target = targetPosition;
-		Vector3 start = startingPosition;
 		// Rearranges start + n*v + (n*n + n)/2 * g = target to solve for the per-step velocity v.
-		Vector3 requiredStepVelocity = ( start + ( ( timestep* timestep + timestep ) * stepGravity  ) / 2 - target ) * -1.0f /timestep; 
+		Vector3 requiredStepVelocity = ( startingPosition + ( ( timestep* timestep + timestep ) * stepGravity  ) / 2 - targetPosition ) * -1.0f /timestep; 
 		requiredStepVelocity /= physicsTimestep;
 		return requiredStepVelocity;
 	}
@@ -811,10 +808,6 @@ public class TPSA_PlayerController : MonoBehaviour {
 		float splitLocalScale = localScaleY / 2;
 
 		setPlayerPoints();
-
-		Vector3 vTop = pTop;
-		Vector3 vDown = pDown;
-		Vector3 vMiddle = pMiddle;
 
 		// The feet ray must hit a TPSA_JumpObject. The chest (pMiddle) and head (pTop) rays then
 		// decide the move. JumpOver and StepUp need a clear chest. JumpWall needs the chest
@@ -890,11 +883,10 @@ public class TPSA_PlayerController : MonoBehaviour {
 		}
 	}
 	void ApplyJumpHeight(){
-		float height = jumpHeight;
 		float animTime = currentAnimationTime(0);
 		// The body is eased toward jumpHeight only in the first 10% of the Jump state.
 		if ( animTime > 0 && animTime < 0.1f)  {
-			Vector3 target = new Vector3(PTransform.position.x, height, PTransform.position.z );
+			Vector3 target = new Vector3(PTransform.position.x, jumpHeight, PTransform.position.z );
 			PTransform.position = Vector3.Lerp( PTransform.position, target, 0.09f);
 		}
 	}
@@ -1071,12 +1063,10 @@ public class TPSA_PlayerController : MonoBehaviour {
 		return true;
 	}
 	int currentStateInfoTag(int layer){
-		int tag = PAnimator.GetCurrentAnimatorStateInfo(layer).tagHash; 
-		return tag;
+		return PAnimator.GetCurrentAnimatorStateInfo(layer).tagHash;
 	}
 	float currentAnimationTime(int layer){
-		float time = PAnimator.GetCurrentAnimatorStateInfo(layer).normalizedTime;
-		return time;
+		return PAnimator.GetCurrentAnimatorStateInfo(layer).normalizedTime;
 	}
 	public void HitEnemyWithMelee( GameObject gm, RaycastHit hit ){
 		// Melee damage counts while Attack is held, or in the Attack state once the transition
