@@ -8,15 +8,15 @@ using Xunit;
 [assembly: CollectionBehavior( DisableTestParallelization = true )]
 
 /// <summary>
-/// One test a job, through the example's scene driven with the example's input lines, then the
-/// rules and error paths that the jobs rest on.
+/// One test for each thing the player or the menu does, through the example's scene driven with
+/// the example's input lines, then the rules and error paths that these rest on.
 /// </summary>
-public class JobTests {
+public class SceneTests {
 
 	TPSA_PlayerController player;
 	TPSA_WeaponConfig[] weapons;
 
-	public JobTests () {
+	public SceneTests () {
 		typeof( StayAwake ).GetField( "created", BindingFlags.NonPublic | BindingFlags.Static ).SetValue( null, false );
 		AdServiceStandIn.Ready = true;
 		AdServiceStandIn.Result = ShowResult.Finished;
