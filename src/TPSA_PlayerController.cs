@@ -1152,7 +1152,7 @@ public class TPSA_PlayerController : MonoBehaviour {
 				if (characterBones[j].name.CompareTo(ragdollBones[i].name) == 0) {
 					ragdollBones[i].position = characterBones[j].position;
 					ragdollBones[i].rotation = characterBones[j].rotation;
-					break; // we found an object from t1 in t2, so continue with next t1
+					break; // we found this ragdoll bone among the character bones, so continue with the next one
 				}
 			}
 		}
